@@ -142,7 +142,7 @@ public class OnlineTests : World
         bob.Send("bringintogame", ("inviter", "Bob"), ("invitee", "Alice"), ("inviterid", "x"), ("inviteeid", "1"));
         Assert.True(Wait(() => gameLog.ToString().Contains("FormatException")));
         Assert.True(state.IsPaused());
-        Assert.Equal(1f, Get<CanvasGroup>("Lobby Canvas").alpha);
+        Assert.True(Wait(() => Get<CanvasGroup>("Lobby Canvas").alpha == 1f));
         Assert.Equal("Player 1", TextOf("Player 1 Name"));
 
         bob.Send("registerpotentialmove", ("wasbumped", "perhaps"), ("player", "0"), ("stone", "1"));

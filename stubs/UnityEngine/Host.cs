@@ -71,6 +71,7 @@ namespace UnityEngine
             Unload(objects.ToList());
             enabledActions.Clear();
             hovered = null;
+            sceneToLoad = -1;
         }
 
         public static string PrefsFolder { get => PlayerPrefs.folder; set => PlayerPrefs.Open(value); }

@@ -95,6 +95,8 @@ public class LobbyManager : MonoBehaviour
             else
             {
                 od.HideSelectedIcon();
+                // A cleared mark must not leave its opponent selected for Play.
+                if (od == opponentSelected) { opponentSelected = null; }
             }
 
             VerifyReadyToPlay();

@@ -64,9 +64,11 @@ public class StartTests : World
         Player.Click("Computer");
         Assert.False(computer.isSelected);
         Assert.False(play.enabled);
+        Player.Click("Computer");
         Run(0.5f);
         Player.Click("Player Slot 1");
         Assert.False(Get<OpponentDisplay>("Player Slot 1").isSelected);
+        Assert.False(computer.isSelected);
         Assert.False(play.enabled);
         Assert.False(Player.Click("Play Button"));
     }

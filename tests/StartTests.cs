@@ -19,6 +19,10 @@ public class StartTests : World
         Assert.InRange(Camera.main.transform.position.y, 15f, 23.64f);
         Assert.True(RunUntil(() => SceneManager.GetActiveScene().buildIndex == Scenes.Board, 4f));
         Assert.NotNull(Object.FindFirstObjectByType<LobbyManager>());
+        Object.FindFirstObjectByType<LevelLoader>().LoadPreviousScene();
+        Run(0.1f);
+        Assert.Equal(Scenes.Splash, SceneManager.GetActiveScene().buildIndex);
+        Assert.Null(Object.FindFirstObjectByType<LobbyManager>());
     }
 
     [Fact]

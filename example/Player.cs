@@ -55,8 +55,7 @@ public static class Player
         switch (control)
         {
             case Slider s: s.value = float.Parse(value, System.Globalization.CultureInfo.InvariantCulture); break;
-            case Dropdown d: d.value = int.Parse(value); break;
-            case TMP_Dropdown d: d.value = int.Parse(value); break;
+            case ValueControl<int> d: d.value = int.Parse(value); break;
             default: return false;
         }
         return true;
@@ -106,9 +105,7 @@ public static class Player
                 return "image " + c.name + ": " + (i.sprite ? i.sprite.name : i.color.ToString());
             case Slider s:
                 return "slider " + c.name + ": " + s.value;
-            case Dropdown d:
-                return "dropdown " + c.name + ": " + d.value;
-            case TMP_Dropdown d:
+            case ValueControl<int> d:
                 return "dropdown " + c.name + ": " + d.value;
             case TMP_InputField f:
                 return "field " + c.name + ": " + f.text + (Host.CanUse(f) ? "" : " (locked)");

@@ -33,7 +33,6 @@ public class GameTests : World
         state.RollPhaseComplete();
     }
 
-    static PlayerStone Stone(int player, int number) => Get<PlayerStone>("Player " + player + " Stones/Stone " + number);
 
     /// <summary>Puts a stone on a tile, as if it had walked there.</summary>
     static void Place(PlayerStone stone, string tile)

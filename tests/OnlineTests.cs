@@ -152,7 +152,6 @@ public class OnlineTests : World
         Assert.False(state.IsAnActiveStone(Stone(1, 1)));
     }
 
-    static PlayerStone Stone(int player, int number) => Get<PlayerStone>("Player " + player + " Stones/Stone " + number);
 
     /// <summary>The second player: a plain socket.io client.</summary>
     sealed class Bob : IDisposable

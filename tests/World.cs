@@ -47,6 +47,8 @@ public abstract class World : IDisposable
 
     protected static T Get<T>(string name) where T : Component => Player.Find(name).GetComponent<T>();
 
+    protected static PlayerStone Stone(int player, int number) => Get<PlayerStone>("Player " + player + " Stones/Stone " + number);
+
     protected static string TextOf(string name) =>
         Get<UnityEngine.UI.Text>(name)?.text ?? Get<TMPro.TextMeshProUGUI>(name).text;
 }

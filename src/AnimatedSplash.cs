@@ -80,13 +80,9 @@ public class AnimatedSplash : MonoBehaviour
             default:
                 break;
             case RunPhase.FADE_IN:
-                // The phase is left unchanged here, so a new fade coroutine starts every frame
-                // until the phase moves on.
-                this.StartCoroutine(this.ApplyFadeIn(2.0f));
                 this.ApplyZoom();
                 break;
             case RunPhase.FADE_OUT:
-                this.StartCoroutine(this.ApplyFadeOut(2.0f));
                 this.ApplyZoom();
                 break;
             case RunPhase.HOLD:
@@ -149,12 +145,14 @@ public class AnimatedSplash : MonoBehaviour
         // Waits a bit under one second before the fade begins.
         yield return new WaitForSeconds(1.0f-0.05f);
         this.phase = RunPhase.FADE_IN;
+        this.StartCoroutine(this.ApplyFadeIn(2.0f));
         yield return new WaitUntil(() => this.fade_in_done);
     }
 
     IEnumerator FadeOut()
     {
         this.phase = RunPhase.FADE_OUT;
+        this.StartCoroutine(this.ApplyFadeOut(2.0f));
         yield return new WaitUntil(() => this.fade_out_done);
         // Waits half a second after the fade-out before isDone reports true.
         yield return new WaitForSeconds(0.5f);

@@ -13,11 +13,21 @@ public class StartTests : World
     {
         Host.LoadScene(Scenes.Splash);
         TextMeshProUGUI title = Get<TextMeshProUGUI>("Title");
+        Image background = Get<Image>("Background");
         Run(0.5f);
         Assert.Equal(0f, title.color.a);
-        Assert.True(RunUntil(() => title.color.a > 0.4f, 6f));
+        Run(1.5f);
+        Assert.InRange(title.color.a, 0.3f, 0.7f);
+        Run(1.5f);
+        Assert.Equal(1f, title.color.a);
         Assert.InRange(Camera.main.transform.position.y, 15f, 23.64f);
-        Assert.True(RunUntil(() => SceneManager.GetActiveScene().buildIndex == Scenes.Board, 4f));
+        Run(1.5f);
+        Assert.InRange(title.color.a, 0.3f, 0.7f);
+        Assert.Equal(background.color.a, title.color.a, 0.05f);
+        Assert.True(RunUntil(() => background.color.a == 0f, 2f));
+        Assert.Equal(0f, title.color.a);
+        Assert.Equal(Scenes.Splash, SceneManager.GetActiveScene().buildIndex);
+        Assert.True(RunUntil(() => SceneManager.GetActiveScene().buildIndex == Scenes.Board, 2f));
         Assert.NotNull(Object.FindFirstObjectByType<LobbyManager>());
         Object.FindFirstObjectByType<LevelLoader>().LoadPreviousScene();
         Run(0.1f);

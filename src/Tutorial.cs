@@ -113,7 +113,7 @@ public class Tutorial : MonoBehaviour
         textbox.text = instructions[index];
         HideBoardAnnotations();
         // Cases are indices into instructions, so inserting or reordering entries means
-        // renumbering them. Dice stay highlighted for steps 4–6 and the rosettes for 11–13.
+        // renumbering them. Dice stay highlighted for steps 4–6 and the rosettes for 11–14.
         switch (index)
         {
             case 2:
@@ -131,7 +131,7 @@ public class Tutorial : MonoBehaviour
             case 11:
                 board.ShowRosetteAnnotation();
                 break;
-            case 14:
+            case 15:
                 board.HideRosetteAnnotation();
                 break;
         }

@@ -125,7 +125,7 @@ public class OptionsViewsTutorialTests : World
         {
             if (s > 1) { Assert.True(Player.Click("Next Button")); }
             Run(0.6f);
-            Assert.Equal($"{s}: {s == 3} {s == 4} {s >= 5 && s <= 7} {s >= 12 && s <= 14} {s < 20}",
+            Assert.Equal($"{s}: {s == 3} {s == 4} {s >= 5 && s <= 7} {s >= 12 && s <= 15} {s < 20}",
                 $"{s}: {Lit("Player 1 Path")} {Lit("Player 2 Path")} {dice.activeInHierarchy} {Lit("Rosettes")} {next.activeInHierarchy}");
         }
         Assert.StartsWith("Clicking on any piece", TextOf("Instructions"));

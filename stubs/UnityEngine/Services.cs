@@ -31,7 +31,7 @@ namespace UnityEngine
         public static Vector3 mousePosition { get; internal set; }
     }
 
-    /// <summary>Settings kept in a small text file (one "key, kind, value" line each) in PrefsFolder.</summary>
+    /// <summary>Settings kept in a small text file (one line a setting: its key, a tab, its value) in PrefsFolder.</summary>
     public static class PlayerPrefs
     {
         internal static string folder;

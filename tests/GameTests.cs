@@ -15,14 +15,9 @@ public class GameTests : World
     /// <summary>Lobby: name, Computer, piece colour, Play; then the stones settle.</summary>
     void StartAgainstComputer(string name = "Alice", int colour = 0)
     {
-        Host.LoadScene(Scenes.Board);
-        Run(1f);
+        PlayComputerAs(colour, name);
+        Run(3f);
         state = Object.FindFirstObjectByType<StateManager>();
-        Player.Type("Username Field", name);
-        Player.Click("Computer");
-        Player.Pick("Piece Colour Dropdown", colour.ToString());
-        Assert.True(Player.Click("Play Button"));
-        Run(3.5f);
     }
 
     /// <summary>What DiceRoller does once its dice have landed on the given total.</summary>

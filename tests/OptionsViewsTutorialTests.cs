@@ -7,18 +7,6 @@ using Xunit;
 /// <summary>J8 options, J10 camera views, J11 tutorial, J15 outline control, J16 dropdown sample.</summary>
 public class OptionsViewsTutorialTests : World
 {
-    /// <summary>From the lobby: a name, the computer, a piece colour, Play.</summary>
-    static void PlayComputerAs(int colour)
-    {
-        Host.LoadScene(Scenes.Board);
-        Run(0.5f);
-        Player.Type("Username Field", "Alice");
-        Player.Click("Computer");
-        Player.Pick("Piece Colour Dropdown", colour.ToString());
-        Assert.True(Player.Click("Play Button"));
-        Run(0.5f);
-    }
-
     static bool Lit(string overlay) => Get<MeshRenderer>(overlay).material.color.a > 0f;
 
     [Fact]

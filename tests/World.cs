@@ -45,6 +45,18 @@ public abstract class World : IDisposable
         return condition();
     }
 
+    /// <summary>From the lobby: a name, the computer, a piece colour, Play.</summary>
+    protected static void PlayComputerAs(int colour, string name = "Alice")
+    {
+        Host.LoadScene(Scenes.Board);
+        Run(0.5f);
+        Player.Type("Username Field", name);
+        Player.Click("Computer");
+        Player.Pick("Piece Colour Dropdown", colour.ToString());
+        Assert.True(Player.Click("Play Button"));
+        Run(0.5f);
+    }
+
     protected static T Get<T>(string name) where T : Component => Player.Find(name).GetComponent<T>();
 
     protected static PlayerStone Stone(int player, int number) => Get<PlayerStone>("Player " + player + " Stones/Stone " + number);

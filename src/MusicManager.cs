@@ -49,7 +49,7 @@ public class MusicManager : MonoBehaviour
         if (currentTrack < 0)
             currentTrack = Random.Range(0, audioClips.Length);
 
-        while (loopMusic)
+        do
         {
             currentTrack += 1;
 
@@ -61,7 +61,7 @@ public class MusicManager : MonoBehaviour
             // Realtime wait, so pausing through timeScale does not hold up the next track.
             yield return new WaitForSecondsRealtime(audioSource.clip.length);
 
-        }
+        } while (loopMusic);
     }
 
     public void SetVolume(float volume)

@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Reflection;
 using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -106,6 +107,15 @@ public class StartTests : World
         Assert.Single(Object.FindObjectsByType<MusicManager>(FindObjectsSortMode.None));
         Assert.Single(Object.FindObjectsByType<PrefsController>(FindObjectsSortMode.None));
         Assert.True(music && music.isPlaying);
+
+        // Without looping, a skip still plays the next track, once.
+        MusicManager manager = Object.FindFirstObjectByType<MusicManager>();
+        typeof(MusicManager).GetField("loopMusic", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(manager, false);
+        AudioClip before = music.clip;
+        manager.SkipToNextTrack();
+        Assert.NotEqual(before, music.clip);
+        Run(music.clip.length + 0.5f);
+        Assert.False(music.isPlaying);
     }
 
     [Fact]

@@ -41,6 +41,7 @@ public class ViewSwitcher : MonoBehaviour
     private int myPlayerId, actionPlayerID;
     private ViewAction action = ViewAction.IDLE;
     private ViewAction[] currentViews = new ViewAction[2];
+    private Vector2[] anchorMins, anchorMaxs, pivots;
 
     public event Action<int> onViewChanged;
 
@@ -136,6 +137,7 @@ public class ViewSwitcher : MonoBehaviour
             startTransform = transform;
             viewSelector.value = viewIndex;
             action = (ViewAction)viewIndex;
+            actionPlayerID = myPlayerId;
             switch (action)
             {
                 case ViewAction.SWITCH_2D:
@@ -151,7 +153,6 @@ public class ViewSwitcher : MonoBehaviour
                     transform.rotation = rotationOrtho[myPlayerId];
                     return;
             }
-            actionPlayerID = myPlayerId;
         }
     }
 
@@ -160,11 +161,11 @@ public class ViewSwitcher : MonoBehaviour
         ViewAction v = currentViews[playerID];
         RectTransform r1 = p1.GetComponent<RectTransform>();
         RectTransform r2 = p2.GetComponent<RectTransform>();
-        // Slots are copied before either panel moves, so for player 1 the panels swap slots and
-        // for player 0 they keep them.
-        Vector2[] anchorMins = { r1.anchorMin, r2.anchorMin};
-        Vector2[] anchorMaxs = { r1.anchorMax, r2.anchorMax };
-        Vector2[] pivots = { r1.pivot, r2.pivot };
+        // Slots are copied from the panels' first layout, once, so for player 1 the panels swap
+        // slots and for player 0 they keep them, however often this runs.
+        anchorMins ??= new[] { r1.anchorMin, r2.anchorMin };
+        anchorMaxs ??= new[] { r1.anchorMax, r2.anchorMax };
+        pivots ??= new[] { r1.pivot, r2.pivot };
         int i = playerID == 0 ? 0 : 1;
         int j = playerID == 0 ? 1 : 0;
         p1.UpdatePositionOnCanvas(anchorMins[i], anchorMaxs[i], pivots[i]);

@@ -100,6 +100,16 @@ public class OptionsViewsTutorialTests : World
         Run(11f);
         Assert.Equal(1, Get<Dropdown>("View Dropdown").value);
         Assert.InRange(Vector3.Distance(Camera.main.transform.position, new Vector3(0f, 13.6f, -17.7f)), 0f, 0.01f);
+
+        // Player 2's panel layout holds however often it is set, and a warp stays on the preset of
+        // the player on turn after a switch made for the other player.
+        ViewSwitcher switcher = Camera.main.GetComponent<ViewSwitcher>();
+        switcher.SwitchToViewForPlayer(1);
+        switcher.SwitchToViewForPlayer(1);
+        Assert.Equal(new Vector2(1f, 0f), ((RectTransform)Player.Find("Player 1 Status").transform).anchorMin);
+        switcher.WarpToView(1);
+        Run(1f);
+        Assert.InRange(Vector3.Distance(Camera.main.transform.position, new Vector3(0f, 13.6f, -17.7f)), 0f, 0.01f);
     }
 
     [Fact]

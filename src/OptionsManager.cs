@@ -131,7 +131,10 @@ public class OptionsManager : MonoBehaviour
 
     public void SkipToNextTrack()
     {
-        musicManager.SkipToNextTrack();
+        if (musicManager)
+        {
+            musicManager.SkipToNextTrack();
+        }
     }
 
     public void SetVisualHints(TMP_Dropdown dropdown)

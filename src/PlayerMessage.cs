@@ -13,7 +13,7 @@ public class PlayerMessage : MonoBehaviour
     private float showDuration = 1.25f;
     /// <summary>
     /// showDuration is changed by the overloads that take a delay, and this value restores it after
-    /// each display phase.
+    /// each display phase and for each message given without a delay.
     /// </summary>
     private float defaultShowDuration = 1.25f;
 
@@ -209,6 +209,7 @@ public class PlayerMessage : MonoBehaviour
     public void DisplayGoodNews(string text)
     {
         active = MessageType.GOOD_NEWS;
+        showDuration = defaultShowDuration;
         Display(text);
     }
 
@@ -232,6 +233,7 @@ public class PlayerMessage : MonoBehaviour
     public void DisplayBadNews(string text)
     {
         active = MessageType.BAD_NEWS;
+        showDuration = defaultShowDuration;
         Display(text);
     }
 

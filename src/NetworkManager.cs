@@ -334,7 +334,6 @@ public class NetworkManager : MonoBehaviour
 
     public void BringPlayerAlong()
     {
-        PrepPayload();
         string tmpPlayerToPlayAgainst = opponentManager.GetSelectedOpponent();
 
         // An empty selection sends no invitation.

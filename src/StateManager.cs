@@ -314,7 +314,7 @@ public class StateManager : MonoBehaviour
         // players 0 and 1 in that order.
         if (annotations == null)
         {
-            Transform boardTransform = FindFirstObjectByType<Board>().transform.transform;
+            Transform boardTransform = FindFirstObjectByType<Board>().transform;
             annotations = boardTransform.GetComponentsInChildren<MeshRenderer>();
         }
 
@@ -441,8 +441,6 @@ public class StateManager : MonoBehaviour
     /// </summary>
     private void NextPlayerTurn()
     {
-        int nowPlayersId = GetCurrentPlayerId();
-        
         ResetForNextTurn(); // Future events rely on current player ID, so don't update it until after ...
 
         SelectNextPlayer();  // ... this is done.

@@ -138,7 +138,7 @@ public class Tile : MonoBehaviour
     {
         if (nextTile.Length > 1)
         {
-            return nextTile[(int)stateManager.GetCurrentPlayerId()];
+            return nextTile[stateManager.GetCurrentPlayerId()];
         }
         else if (nextTile.Length == 1)
         {

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// Utility-based opponent: each movable stone gets a weighted score from its AI_Player_Config and
+/// Utility-based opponent: each movable stone gets a weighted score from its AIPlayer_Config and
 /// the highest score is played.
 /// </summary>
 public class AIPlayer_Utility : AIPlayer_Basic

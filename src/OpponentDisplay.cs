@@ -53,9 +53,8 @@ public class OpponentDisplay : MonoBehaviour
 
     private void Start()
     {
-        // The computer entry appears without any server data. The literal must match
-        // LobbyManager.ComputerPlayerName.
-        if (GetPlayerName() == "Computer")
+        // The computer entry appears without any server data.
+        if (GetPlayerName() == LobbyManager.ComputerPlayerName)
         {
             Show();
         }

@@ -7,7 +7,7 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>J3 to J7 and J14: a game against the computer, and the rules it rests on.</summary>
+/// <summary>A game against the computer, the rules it rests on, and the other computer players.</summary>
 public class GameTests : World
 {
     StateManager state;

@@ -13,7 +13,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>J12: the board against the server stand-in, the second seat played by a plain socket.io client.</summary>
+/// <summary>The board against the server stand-in, the second seat played by a plain socket.io client.</summary>
 public class OnlineTests : World
 {
     readonly Process server;

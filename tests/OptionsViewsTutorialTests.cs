@@ -4,7 +4,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>J8 options, J10 camera views, J11 tutorial, J15 outline control, J16 dropdown sample.</summary>
+/// <summary>Options, camera views, the tutorial, the outline control and the dropdown sample.</summary>
 public class OptionsViewsTutorialTests : World
 {
     static bool Lit(string overlay) => Get<MeshRenderer>(overlay).material.color.a > 0f;

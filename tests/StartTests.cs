@@ -6,7 +6,7 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>J1 splash, J2 lobby, J9 music, J13 hover tips.</summary>
+/// <summary>The splash, the lobby, the music and the hover tips.</summary>
 public class StartTests : World
 {
     [Fact]
